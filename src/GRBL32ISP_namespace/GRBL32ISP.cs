@@ -83,7 +83,7 @@ namespace GRBL32ISP_namespace
                 bool found = false;
                 List<byte> buff = new List<byte>();
                 // Clears stale input so that leftover bytes are not taken as the reply.
-                sp.ReadExisting();
+                sp.DiscardInBuffer();
                 for (int i = 0; i < 40; i++)
                 {
                     sp.Write(sendDetectData, 0, sendDetectData.Length);

@@ -186,9 +186,10 @@ namespace avrdudess
                     await Task.Delay(15);
                     if (process == null) continue;
                     char[] buffer = new char[256];
-                    if (process.StandardError.Read(buffer, 0, buffer.Length) > 0)
+                    int count = process.StandardError.Read(buffer, 0, buffer.Length);
+                    if (count > 0)
                     {
-                        string s = new string(buffer);
+                        string s = new string(buffer, 0, count);
 
                         this.textBoxMain.AppendText(s);
                         if (s.Contains("programmer is not responding"))
@@ -198,6 +199,7 @@ namespace avrdudess
                         }
                     }
                 }
+                textBoxMain.AppendText(process.StandardError.ReadToEnd());
 
                 if (textBoxMain.Text.Contains("bytes of flash verified"))
                 {
@@ -376,7 +378,7 @@ namespace avrdudess
             
             if (!first.Result.success)
             {
-                label_big.Text = first.Result.info;
+                label_big.Text = first.Result.error;
                 return;
             }
 
