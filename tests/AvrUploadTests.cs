@@ -13,21 +13,12 @@ namespace BraladexTests
     {
         public void Dispose() => Ui.CloseAll();
 
-        static Form Connected(string port)
-        {
-            Form form = Ui.OpenMain();
-            Ui.Do(() => Ui.Find<ComboBox>(form, "comboBox1").Text = port);
-            Ui.Click(form, "button_connect");
-            Ui.Until(() => Ui.Panels(form).Count > 0, 10, "the packs");
-            return form;
-        }
-
         [Fact]
         public void PackIsWrittenByAvrdudeAndTheSettingsRestored()
         {
             using (Engraver engraver = new Engraver("17 1 6.0 0"))
             {
-                Form form = Connected(engraver.Port);
+                Form form = Ui.Connected(engraver.Port);
                 Ui.Click(form, "grbl-1.1f @115200");
                 Thread.Sleep(500);
                 Assert.All(Ui.Panels(form), panel => Assert.False(Ui.Do(() => panel.Enabled)));
@@ -49,7 +40,7 @@ namespace BraladexTests
         {
             using (Engraver engraver = new Engraver(engraverArgs))
             {
-                Form form = Connected(engraver.Port);
+                Form form = Ui.Connected(engraver.Port);
                 Ui.Click(form, pack);
 
                 Ui.Until(() => Ui.Text(form, "textBoxMain").Contains("All done! enjoy!"), 40, "the end");
@@ -64,7 +55,7 @@ namespace BraladexTests
         {
             using (Peer peer = new Peer((4, 0, "FF 02 17 01 01 06 00 00")))
             {
-                Form form = Connected(peer.Port);
+                Form form = Ui.Connected(peer.Port);
                 Ui.Click(form, "grbl-1.1f @115200");
 
                 Assert.Equal("\nUplode failed\r\nPlease change another upload baud rate and try again.", Ui.MessageBox(60));

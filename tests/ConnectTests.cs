@@ -9,20 +9,12 @@ namespace BraladexTests
     {
         public void Dispose() => Ui.CloseAll();
 
-        static Form Connect(string port)
-        {
-            Form form = Ui.OpenMain();
-            Ui.Do(() => Ui.Find<ComboBox>(form, "comboBox1").Text = port);
-            Ui.Click(form, "button_connect");
-            return form;
-        }
-
         [Fact]
         public void ConnectNamesTheEngraverAndListsItsPacks()
         {
             using (Engraver engraver = new Engraver("17 1 6.0 0"))
             {
-                Form form = Connect(engraver.Port);
+                Form form = Ui.Connect(engraver.Port);
                 Ui.Until(() => Ui.Text(form, "label_device") == "Your device: BRALADEX Master 2", 10, "the device's name");
 
                 Assert.Equal(new[] { "grbl-1.1f @115200", "grbl-1.1f\r\nwith homing\r\nBaud:38400bps", "grbl-1.1f @38400", "benbox-3.1c" }, Ui.PackNames(form));
@@ -41,7 +33,7 @@ namespace BraladexTests
         {
             using (Engraver engraver = new Engraver(engraverArgs))
             {
-                Form form = Connect(engraver.Port);
+                Form form = Ui.Connect(engraver.Port);
                 Ui.Until(() => Ui.Text(form, "label_device").StartsWith("Your device: BRALADEX"), 10, "the device's name");
 
                 Assert.Equal(packs, string.Join("|", Ui.PackNames(form)));
@@ -53,7 +45,7 @@ namespace BraladexTests
         [Fact]
         public void ConnectNeedsAPort()
         {
-            Form form = Connect("");
+            Ui.Connect("");
             Assert.Equal("\nport empty.", Ui.MessageBox(5));
         }
 
@@ -62,7 +54,7 @@ namespace BraladexTests
         {
             using (Peer peer = new Peer())
             {
-                Form form = Connect(peer.Port);
+                Form form = Ui.Connect(peer.Port);
                 Ui.Until(() => Ui.Text(form, "label_big") == "No response data from device.", 10, "the error");
                 Assert.Equal("Your device: not connected", Ui.Text(form, "label_device"));
             }

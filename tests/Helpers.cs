@@ -75,6 +75,24 @@ namespace BraladexTests
             return form;
         }
 
+        /// <summary>
+        /// Chooses the port in the program's window and presses "connect".
+        /// </summary>
+        public static Form Connect(string port)
+        {
+            Form form = OpenMain();
+            Do(() => Find<ComboBox>(form, "comboBox1").Text = port);
+            Click(form, "button_connect");
+            return form;
+        }
+
+        public static Form Connected(string port)
+        {
+            Form form = Connect(port);
+            Until(() => Panels(form).Count > 0, 10, "the packs");
+            return form;
+        }
+
         public static void CloseAll()
         {
             Do(() =>

@@ -12,15 +12,6 @@ namespace BraladexTests
     {
         public void Dispose() => Ui.CloseAll();
 
-        static Form Connected(string port)
-        {
-            Form form = Ui.OpenMain();
-            Ui.Do(() => Ui.Find<ComboBox>(form, "comboBox1").Text = port);
-            Ui.Click(form, "button_connect");
-            Ui.Until(() => Ui.Panels(form).Count > 0, 10, "the packs");
-            return form;
-        }
-
         [Theory]
         [InlineData("00")]
         [InlineData("10")]
@@ -29,7 +20,7 @@ namespace BraladexTests
             byte[] image = chip == "00" ? Resources.bin_for_2S_series_encrypt_no_read_protect_115200 : Resources.bin_master_2S_AT32_115200_r1;
             using (Engraver engraver = new Engraver("1B 1 6.0 0 " + chip))
             {
-                Form form = Connected(engraver.Port);
+                Form form = Ui.Connected(engraver.Port);
                 Ui.Click(form, "GRBL 1.1f on 115,200bps");
 
                 Ui.Until(() => Ui.Text(form, "textBoxMain").EndsWith("All done! enjoy!"), 40, "the restored settings");
@@ -44,7 +35,7 @@ namespace BraladexTests
         {
             using (Peer peer = new Peer((4, 0, "FF 02 1B 01 01 06 00 00")))
             {
-                Form form = Connected(peer.Port);
+                Form form = Ui.Connected(peer.Port);
                 Ui.Click(form, "GRBL 1.1f on 115,200bps");
 
                 Assert.Equal("\nUpdate failed, please try again.", Ui.MessageBox(20));
