@@ -225,8 +225,7 @@ namespace BraladexTests
                     }
                     if (step < script.Length && got.Count >= script[step].after && quiet.ElapsedMilliseconds >= script[step].quiet)
                     {
-                        lock (Received)
-                            Received.Add(got.ToArray());
+                        Received.Add(got.ToArray());
                         got.Clear();
                         pty.Write(Hex(script[step++].reply));
                     }
