@@ -83,6 +83,7 @@ namespace BraladexTests
         [InlineData("FF 02 99 01", "", "Unsupported device, please update your software.")]
         [InlineData("FF 02 17 03 01 06 00 00", "", "Unsupport response data(control version not support), please update your software.")]
         [InlineData("FF 02 17 01 02 06 00 00", "", "Unsupport response data, please update your software.")]
+        [InlineData("FF 02 17 01 01 06", "", "Unsupport response data, please update your software.")]
         [InlineData("FF 02 17 02", "FF AA 09 00 02 00 00 07 55", "Second respons error.")]
         public void DetecDeviceRefusesWhatItCannotRead(string reply, string secondReply, string error)
         {

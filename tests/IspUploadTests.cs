@@ -46,7 +46,7 @@ namespace BraladexTests
         /// <summary>
         /// Runs the ISP as FormMain does: chip 0x00 gets the GD32 image, 0x10 the AT32 one.
         /// </summary>
-        static (bool success, string result) Upload(Peer peer)
+        static (bool success, string result) Upload(Peer peer, Action<string> onInfo = null)
         {
             string result = null;
             GRBL32ISP isp = null;
@@ -57,7 +57,7 @@ namespace BraladexTests
                     if (chip == 0x00) isp.LoadData(Resources.bin_for_2S_series_encrypt_no_read_protect_115200);
                     if (chip == 0x10) isp.LoadData(Resources.bin_master_2S_AT32_115200_r1);
                 },
-                OnInfoChange = info => { },
+                OnInfoChange = info => onInfo?.Invoke(info),
                 OnProgressChange = progress => { },
                 OnResult = (status, info) => result = info
             };
@@ -106,6 +106,16 @@ namespace BraladexTests
                 Assert.False(success);
                 Assert.StartsWith(error, result);
             }
+        }
+
+        [Fact]
+        public void FailsWhereThePortIsLostDuringTheUpdate()
+        {
+            Peer peer = new Peer((1, 0, Found), (1, 200, "AA 55 00 01"));
+            var (success, result) = Upload(peer, info => { if (info == "Target ready.\r\n") peer.Dispose(); });
+
+            Assert.False(success);
+            Assert.StartsWith("update failed. ", result);
         }
     }
 }

@@ -267,9 +267,9 @@ namespace BRALADEX
                 }
                 else if (data[3] == 0x01)
                 {
-                    // A control version of 1 is accepted only when byte 4 is also 0x01. Byte 7 is
-                    // the board revision.
-                    if (data[4] == 0x01)
+                    // A control version of 1 is accepted only when byte 4 is also 0x01 and the
+                    // reply holds byte 7, the board revision.
+                    if (data.Length > 7 && data[4] == 0x01)
                     {
                         if (closePortWhenSuccess)
                         {
@@ -283,21 +283,14 @@ namespace BRALADEX
                     }
                     else
                     {
-                        // On this failure the port stays open unless closePortWhenSuccess is true.
-                        if (closePortWhenSuccess)
-                        {
-                            serial.Close();
-                        }
+                        serial.Close();
                         action?.Invoke(ConnectEvent.VerifyFailed);
                         return (false, "Unsupport response data, please update your software.", "response:" + Tool.ToStringHelper.ToString(data, Tool.ToStringHelper.DispType.Hex, " "), null);
                     }
                 }
                 else
                 {
-                    if (closePortWhenSuccess)
-                    {
-                        serial.Close();
-                    }
+                    serial.Close();
                     action?.Invoke(ConnectEvent.VerifyFailed);
                     return (false, "Unsupport response data(control version not support), please update your software.", "response:" + Tool.ToStringHelper.ToString(data, Tool.ToStringHelper.DispType.Hex, " "), null);
                 }

@@ -54,7 +54,7 @@ namespace GRBL32ISP_namespace
             // Start returns.
             busy = true;
             success = false;
-            new Task(() =>
+            Task task = new Task(() =>
             {
                 sp.BaudRate = 115200;
                 sp.DtrEnable = true;
@@ -185,7 +185,16 @@ namespace GRBL32ISP_namespace
                 success = true;
                 busy = false;
                 events.OnResult(true, "update success!");
-            }).Start();
+            });
+            // A port that fails on the way, e.g. a cable pulled during the update, ends it as the
+            // other failures do.
+            task.ContinueWith(t =>
+            {
+                sp.Close();
+                busy = false;
+                events.OnResult(false, "update failed. " + t.Exception.InnerException.Message);
+            }, TaskContinuationOptions.OnlyOnFaulted);
+            task.Start();
         }
         private bool HasCorrectResponse(SerialPort sp, int timeout, byte what)
         {

@@ -168,7 +168,8 @@ namespace avrdudess
             foreach (var item in listStr)
             {
                 // Takes the text from "COM" onward and drops ")", e.g. "USB-SERIAL CH340 (COM5)"
-                // gives "COM5". If a name has no "COM", IndexOf gives -1 and Substring throws.
+                // gives "COM5". A name with no "COM" has no port and is skipped.
+                if (item.IndexOf("COM") < 0) continue;
                 string comPort = item.Substring(item.IndexOf("COM")).Replace(")", "");
                 comboBox.Items.Add(comPort);
             }
