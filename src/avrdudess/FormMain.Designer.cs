@@ -154,7 +154,7 @@ namespace avrdudess
             this.Name = "FormMain";
             this.ShowIcon = false;
             this.Text = "BRALADEX grbl uploder v3.7";
-            this.Load += new System.EventHandler(this.Form2_Load);
+            this.Load += new System.EventHandler(this.FormMain_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

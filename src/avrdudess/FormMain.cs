@@ -350,7 +350,7 @@ namespace avrdudess
 
         }
 
-        private void Form2_Load(object sender, EventArgs e)
+        private void FormMain_Load(object sender, EventArgs e)
         {
             SerialHelper.FillPortNameToCombox(comboBox1);
             comboBoxBaudrate.SelectedIndex = 2;
