@@ -315,7 +315,7 @@ namespace avrdudess
 
                     string s = serialPort.ReadExisting();
                     textBoxMain.AppendText(s);
-                    if ((s.Contains("Grbl 1.1f ['$' for help]")))
+                    if (s.Contains("Grbl 1.1f ['$' for help]"))
                     {
                         textBoxMain.AppendText("$130 = " + (grblUpdatePack.size.Width) + "\r\n");
                         serialPort.Write("$130 = " + (grblUpdatePack.size.Width) + "\r\n");
